@@ -10,6 +10,7 @@ using System.Windows.Documents;
 using System.Security.Principal;
 using WinSightCs.Models;
 using WinSightCs.Services;
+using WinSightCs.Helpers;
 using WinSightCs.Views;
 using System.Collections.Generic;
 using System.Linq;

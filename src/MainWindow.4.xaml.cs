@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Management;
+using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -60,7 +61,7 @@ public partial class MainWindow : Window
             target.AppendLine("|---|---|");
             foreach (var (k, v) in items)
             {
-                target.AppendLine($"| {MarkdownCell(k)} | {MarkdownCell(v ?? "Unknown")} |");
+                target.AppendLine($"| {MarkdownInline(k)} | {MarkdownInline(v ?? "Unknown")} |");
             }
             target.AppendLine();
         }

@@ -104,10 +104,7 @@ public partial class MainWindow : Window
             }
 
             _isDarkMode = nextDarkMode;
-            // The handlers rely on _settings being set by the time the user changes a value, even
-            // though the link lookup above tolerates null.
-            _settings!.IsDarkMode = nextDarkMode;
-            _settings.Save();
+            SaveUiPreferences();
             ApplyTheme();
             // The page is rebuilt because several brushes here are fixed colours picked from
             // _isDarkMode at build time. ApplyTheme alone would leave them in the old theme. The
@@ -135,8 +132,7 @@ public partial class MainWindow : Window
             }
 
             _isProMode = nextProMode;
-            _settings!.IsProMode = nextProMode;
-            _settings.Save();
+            SaveUiPreferences();
             // Mode changes the window title and the mode-dependent UX, so both are refreshed
             // before the page is rebuilt.
             ApplyModeUX();
@@ -167,8 +163,7 @@ public partial class MainWindow : Window
             }
 
             _language = normalized;
-            _settings!.Language = normalized;
-            _settings.Save();
+            SaveUiPreferences();
             // Language is applied before the rebuild so that texts from T() on the new page use
             // the new language.
             ApplyLanguage();
@@ -220,14 +215,12 @@ public partial class MainWindow : Window
         dryRunCheck.Checked += (_, _) =>
         {
             _dryRunMode = true;
-            _settings!.RepairDryRun = true;
-            _settings.Save();
+            SaveUiPreferences();
         };
         dryRunCheck.Unchecked += (_, _) =>
         {
             _dryRunMode = false;
-            _settings!.RepairDryRun = false;
-            _settings.Save();
+            SaveUiPreferences();
         };
 
         var confirmCheck = new CheckBox
@@ -241,14 +234,12 @@ public partial class MainWindow : Window
         confirmCheck.Checked += (_, _) =>
         {
             _confirmRiskyActions = true;
-            _settings!.RepairConfirmRisky = true;
-            _settings.Save();
+            SaveUiPreferences();
         };
         confirmCheck.Unchecked += (_, _) =>
         {
             _confirmRiskyActions = false;
-            _settings!.RepairConfirmRisky = false;
-            _settings.Save();
+            SaveUiPreferences();
         };
 
         var showAdminChecks = new CheckBox
@@ -261,14 +252,12 @@ public partial class MainWindow : Window
         showAdminChecks.Checked += (_, _) =>
         {
             _showAdminChecks = true;
-            _settings!.RepairShowAdminActions = true;
-            _settings.Save();
+            SaveUiPreferences();
         };
         showAdminChecks.Unchecked += (_, _) =>
         {
             _showAdminChecks = false;
-            _settings!.RepairShowAdminActions = false;
-            _settings.Save();
+            SaveUiPreferences();
         };
 
         var showRiskyActions = new CheckBox
@@ -281,14 +270,12 @@ public partial class MainWindow : Window
         showRiskyActions.Checked += (_, _) =>
         {
             _showRiskyActions = true;
-            _settings!.RepairShowRiskyActions = true;
-            _settings.Save();
+            SaveUiPreferences();
         };
         showRiskyActions.Unchecked += (_, _) =>
         {
             _showRiskyActions = false;
-            _settings!.RepairShowRiskyActions = false;
-            _settings.Save();
+            SaveUiPreferences();
         };
 
         // Two columns are only the starting layout. AttachResponsiveSafetyLayout is given the grid
@@ -421,9 +408,12 @@ public partial class MainWindow : Window
         }
 
         var supportCard = Card(supportStack);
-        // The row, both of its halves and the card are passed so the responsive layout can restack
-        // the text and buttons in narrow widths.
-        AttachResponsiveSupportLayout(supportRow, supportTextPanel, supportActionsPanel, supportCard);
+        // The row and both of its halves are passed so the responsive layout can restack the text
+        // and buttons in narrow widths; it also gives the row its column and row definitions.
+        var supportLayout = new SupportRowLayout { owner = this, supportRow = supportRow, supportLeft = supportTextPanel, supportActions = supportActionsPanel };
+        supportLayout.ApplyLayout();
+        SizeChanged += supportLayout.OnSizeChanged;
+        supportCard.Unloaded += (_, _) => SizeChanged -= supportLayout.OnSizeChanged;
         panel.Children.Add(supportCard);
 
         panel.Children.Add(SectionTitle("Links"));

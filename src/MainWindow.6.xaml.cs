@@ -144,7 +144,7 @@ public partial class MainWindow : Window
     /// emphasize and on _isDarkMode at that moment, so a button made before a theme switch keeps
     /// the old colours until it is built again.
     /// </summary>
-    private Button CreateIconActionButton(string iconResourceKey, bool emphasize)
+    private Button CreateIconActionButton(string iconResourceKey, bool emphasize = false)
     {
         // The fallback hex is used when the theme resource cannot be found.
         var iconColor = emphasize ? Brushes.White : ThemeBrush("PrimaryTextBrush", "#E7ECF7");
@@ -254,6 +254,7 @@ public partial class MainWindow : Window
         try
         {
             System.Windows.Clipboard.SetText(value);
+            ShellStatus.Text = successMessage;
         }
         catch (Exception ex)
         {

@@ -122,7 +122,7 @@ public partial class MainWindow : Window
             }
 
             ew._isDarkMode = dark;
-            ew.ApplyTheme(ew._isDarkMode);
+            ew.ApplyTheme();
             ew.SaveUiPreferences();
             ew.RefreshCurrentPage();
         }
@@ -145,7 +145,7 @@ public partial class MainWindow : Window
             }
 
             ew._isProMode = advanced;
-            ew.UpdateModeHint();
+            ew.ApplyModeUX();
             ew.SaveUiPreferences();
             ew.RefreshCurrentPage();
         }
@@ -169,7 +169,7 @@ public partial class MainWindow : Window
             // The preference is saved before the static texts are relabelled and the page is
             // rebuilt in the new language.
             ew.SaveUiPreferences();
-            ew.ApplyStaticLocalization();
+            ew.ApplyLanguage();
             ew.RefreshCurrentPage();
         }
 

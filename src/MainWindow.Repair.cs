@@ -312,7 +312,7 @@ public partial class MainWindow
         SetPageContent(p);
 
         // Initial refresh of Used / Life %.
-        if (_isProMode) _ = RefreshDiskLifeAsync(write: false);
+        if (_isProMode) _ = RefreshDiskLifeAsync(userTriggered: false);
     }
 
     /// <summary>
