@@ -15,6 +15,71 @@ namespace WinSightCs;
 
 public partial class MainWindow : Window
 {
+    private static readonly string UiPreferencesPath = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WinSight", "ui-preferences.json");
+
+    /// <summary>
+    /// Each theme brush key with its dark and its light colour.
+    /// </summary>
+    private static readonly (string Key, string Dark, string Light)[] ThemePalette =
+    {
+        ("ShellBackgroundBrush", "#090E1A", "#EEF2F7"),
+        ("PrimaryTextBrush", "#E7ECF7", "#111827"),
+        ("SecondaryTextBrush", "#B8C3DA", "#475569"),
+        ("CardBackgroundBrush", "#0d1322", "#FFFFFF"),
+        ("CardBorderBrush", "#1e2840", "#D6DEEB"),
+        ("ButtonBgBrush", "#2B62FF", "#2B62FF"),
+        ("InputBackgroundBrush", "#0d1322", "#F5F8FF"),
+        ("NavHoverBrush", "#1A2130", "#E8EEF9"),
+        ("ConsoleBackgroundBrush", "#0c101a", "#F8FAFC"),
+        ("ConsoleForegroundBrush", "#CFE9CF", "#14532D")
+    };
+
+    private MachineInfo? _info;
+    private bool _isProMode;
+    private bool _isDarkMode = true;
+    private bool _isAdmin;
+    private bool _dryRunMode;
+    private bool _confirmRiskyActions = true;
+    private bool _showAdminChecks = true;
+    private bool _showRiskyActions = true;
+    private bool _isSidebarVisible = true;
+    private string _language = "English";
+    private string? _lastExportDirectory;
+    private string _currentPage = "Home";
+    private AppSettings? _settings;
+    private TextBox? _console;
+    private DataGrid? _diskLifeGrid;
+    private TextBlock? _repairStatusText;
+
+    public MainWindow()
+    {
+        InitializeComponent();
+        _isAdmin = IsAdministrator();
+        _settings = AppConfigService.Load();
+        LoadUiPreferences();
+
+        var website = new Uri(NormalizeHttpUrl(ResolveConfigValue(_settings.Links.Website, AppSettings.Default.Links.Website)));
+        WebsiteLink.NavigateUri = website;
+        WebsiteLink.Inlines.Add(website.Host);
+
+        ApplyTheme();
+        ApplyLanguage();
+        UpdateWindowTitle();
+        ShowHome();
+        _ = LoadMachineInfoAsync();
+    }
+
+    /// <summary>
+    /// Collecting queries WMI and PowerShell and can take seconds, so it runs off the UI thread
+    /// while the page shows its placeholders; the page is shown again once the facts arrive.
+    /// </summary>
+    private async Task LoadMachineInfoAsync()
+    {
+        _info = await Task.Run(() => new SystemInfoService().Collect());
+        RefreshCurrentPage();
+    }
+
     /// <summary>
     /// Builds a labelled read-only value. Null or whitespace values show the translated "Unknown";
     /// the copy button reads the displayed text, so it copies that placeholder too.
@@ -356,5 +421,253 @@ public partial class MainWindow : Window
         panel.Children.Add(Card(diskGrid));
 
         SetPageContent(panel);
+    }
+
+    // ── Shell ─────────────────────────────────────────────────────────────
+
+    private bool IsGerman => _language.StartsWith("Deutsch", StringComparison.OrdinalIgnoreCase);
+
+    private string T(string text) => IsGerman && GermanMap.TryGetValue(text, out var german) ? german : text;
+
+    private Brush ThemeBrush(string key, string fallbackHex) =>
+        TryFindResource(key) as Brush ?? new SolidColorBrush((Color)ColorConverter.ConvertFromString(fallbackHex));
+
+    /// <summary>
+    /// The shell follows the brushes through DynamicResource; pages read them when they are built,
+    /// so callers show the page again afterwards.
+    /// </summary>
+    private void ApplyTheme()
+    {
+        foreach (var (key, dark, light) in ThemePalette)
+            Resources[key] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(_isDarkMode ? dark : light));
+    }
+
+    private void ApplyModeUX()
+    {
+        ModeButton.Content = $"{T("Mode")}: {T(_isProMode ? "Advanced" : "Basic")}";
+        ModeButton.ToolTip = T("Click to switch between Basic and Advanced mode");
+    }
+
+    private void UpdateWindowTitle() =>
+        Title = $"WinSight - {T(_isProMode ? "Advanced" : "Basic")}" + (_isAdmin ? " - Administrator" : "");
+
+    /// <summary>
+    /// Relabels the shell's fixed texts; the nav buttons keep their English label in Tag.
+    /// </summary>
+    private void ApplyLanguage()
+    {
+        TaglineText.Text = T("Reveal your system's secrets");
+        foreach (var button in NavPanel.Children.OfType<Button>())
+            button.Content = T((string)button.Tag);
+        AdminButton.Content = _isAdmin ? T("Administrator mode") : T("Restart as Admin");
+        UpdateSidebar();
+        ApplyModeUX();
+    }
+
+    private void UpdateSidebar()
+    {
+        Sidebar.Visibility = _isSidebarVisible ? Visibility.Visible : Visibility.Collapsed;
+        MenuButton.Content = T(_isSidebarVisible ? "Hide menu" : "Show menu");
+        MenuButton.ToolTip = T(_isSidebarVisible ? "Collapse navigation" : "Expand navigation");
+    }
+
+    private void RefreshCurrentPage()
+    {
+        Action show = _currentPage switch
+        {
+            "Windows Info" => ShowWindowsInfo,
+            "System Info" => ShowSystemInfo,
+            "Repair / Checks" => ShowRepair,
+            "Save" => ShowSave,
+            "Settings" => ShowSettings,
+            _ => ShowHome
+        };
+        show();
+    }
+
+    private void RestartElevatedFromHeader()
+    {
+        if (_isAdmin)
+        {
+            MessageBox.Show(T("WinSight is already running as Administrator."), "WinSight", MessageBoxButton.OK, MessageBoxImage.Information);
+            return;
+        }
+
+        PromptAdminRelaunch("advanced checks");
+    }
+
+    private void Nav_Click(object sender, RoutedEventArgs e)
+    {
+        _currentPage = (string)((Button)sender).Tag;
+        RefreshCurrentPage();
+    }
+
+    private void AdminButton_Click(object sender, RoutedEventArgs e) => RestartElevatedFromHeader();
+
+    private void MenuButton_Click(object sender, RoutedEventArgs e)
+    {
+        _isSidebarVisible = !_isSidebarVisible;
+        UpdateSidebar();
+        SaveUiPreferences();
+    }
+
+    private void ModeButton_Click(object sender, RoutedEventArgs e)
+    {
+        _isProMode = !_isProMode;
+        ApplyModeUX();
+        UpdateWindowTitle();
+        SaveUiPreferences();
+        RefreshCurrentPage();
+    }
+
+    /// <summary>
+    /// A missing or broken file keeps the defaults, and so does each field it leaves null.
+    /// </summary>
+    private void LoadUiPreferences()
+    {
+        try
+        {
+            var prefs = JsonSerializer.Deserialize<UiPreferences>(File.ReadAllText(UiPreferencesPath));
+            if (prefs is null)
+                return;
+            _dryRunMode = prefs.DryRunMode ?? _dryRunMode;
+            _confirmRiskyActions = prefs.ConfirmRiskyActions ?? _confirmRiskyActions;
+            _showAdminChecks = prefs.ShowAdminChecks ?? _showAdminChecks;
+            _showRiskyActions = prefs.ShowRiskyActions ?? _showRiskyActions;
+            _isProMode = prefs.IsProMode ?? _isProMode;
+            _isDarkMode = prefs.IsDarkMode ?? _isDarkMode;
+            _language = prefs.Language ?? _language;
+            _lastExportDirectory = prefs.LastExportDirectory ?? _lastExportDirectory;
+            _isSidebarVisible = prefs.IsSidebarVisible ?? _isSidebarVisible;
+        }
+        catch
+        {
+        }
+    }
+
+    private void SaveUiPreferences()
+    {
+        try
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(UiPreferencesPath)!);
+            File.WriteAllText(UiPreferencesPath, JsonSerializer.Serialize(new UiPreferences
+            {
+                DryRunMode = _dryRunMode,
+                ConfirmRiskyActions = _confirmRiskyActions,
+                ShowAdminChecks = _showAdminChecks,
+                ShowRiskyActions = _showRiskyActions,
+                IsProMode = _isProMode,
+                IsDarkMode = _isDarkMode,
+                Language = _language,
+                LastExportDirectory = _lastExportDirectory,
+                IsSidebarVisible = _isSidebarVisible
+            }, new JsonSerializerOptions { WriteIndented = true }));
+        }
+        catch
+        {
+            // Preferences that cannot be written are only lost; the app goes on.
+        }
+    }
+
+    // ── Page builders ─────────────────────────────────────────────────────
+
+    private TextBlock H2(string text) => new()
+    {
+        Text = T(text),
+        FontSize = 22,
+        FontWeight = FontWeights.Bold,
+        Foreground = ThemeBrush("PrimaryTextBrush", "#E7ECF7"),
+        Margin = new Thickness(0, 0, 0, 12)
+    };
+
+    private TextBlock SectionTitle(string text) => new()
+    {
+        Text = T(text),
+        FontSize = 15,
+        FontWeight = FontWeights.SemiBold,
+        Foreground = ThemeBrush("PrimaryTextBrush", "#E7ECF7"),
+        Margin = new Thickness(0, 10, 0, 6)
+    };
+
+    private TextBlock SettingsLabel(string text) => new()
+    {
+        Text = T(text),
+        VerticalAlignment = VerticalAlignment.Center,
+        Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA")
+    };
+
+    private Border Card(UIElement content) => new()
+    {
+        Child = content,
+        Background = ThemeBrush("CardBackgroundBrush", "#0d1322"),
+        BorderBrush = ThemeBrush("CardBorderBrush", "#1e2840"),
+        BorderThickness = new Thickness(1),
+        CornerRadius = new CornerRadius(12),
+        Padding = new Thickness(14),
+        Margin = new Thickness(0, 0, 0, 10)
+    };
+
+    private void SetPageContent(UIElement content)
+    {
+        PageHost.Content = content;
+        PageHost.ScrollToTop();
+    }
+
+    private void ApplyPrimaryButtonStyle(Button button)
+    {
+        button.Background = ThemeBrush("ButtonBgBrush", "#2B62FF");
+        button.Foreground = Brushes.White;
+        button.BorderThickness = new Thickness(0);
+        button.Padding = new Thickness(14, 7, 14, 7);
+        button.Cursor = System.Windows.Input.Cursors.Hand;
+    }
+
+    private Button CreateMiniButton(string text) => new()
+    {
+        Content = T(text),
+        FontSize = 11,
+        Padding = new Thickness(8, 2, 8, 2),
+        Margin = new Thickness(4, 0, 0, 0),
+        VerticalAlignment = VerticalAlignment.Center
+    };
+
+    private Button CreateCopyButton(Func<string> value, string tooltip)
+    {
+        var button = CreateMiniButton("Copy");
+        button.ToolTip = T(tooltip);
+        button.Click += (_, _) => CopyToClipboard(value(), "Copied to clipboard.");
+        return button;
+    }
+
+    private System.Windows.Shapes.Path CreateVectorIcon(string key, double size, Brush brush) => new()
+    {
+        Data = (Geometry)FindResource(key),
+        Fill = brush,
+        Width = size,
+        Height = size,
+        Stretch = Stretch.Uniform
+    };
+
+    /// <summary>
+    /// A value holding a comma, a quote or a line break is quoted, with its quotes doubled.
+    /// </summary>
+    private static string CsvEsc(string value) =>
+        value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? QuoteArgument(value) : value;
+
+    private TextBlock MakeDetailSection(string heading, string body) =>
+        new AboutPopupContext { owner = this }.DetailLine(heading, body);
+
+    private ComboBox CreateSettingsCombo() => new v { ew = this }.CreateSettingsCombo();
+
+    private sealed partial class v
+    {
+        internal MainWindow ew = null!;
+        internal ComboBox themeCombo = null!;
+        internal ComboBox modeCombo = null!;
+        internal ComboBox langCombo = null!;
+        internal string darkText = "";
+        internal string advText = "";
+        internal string supportEmail = "";
+        internal string discordUrl = "";
     }
 }

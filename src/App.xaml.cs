@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace WinSightCs;
+
+public partial class App : Application
+{
+}
