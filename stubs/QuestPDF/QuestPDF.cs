@@ -138,9 +138,6 @@ namespace QuestPDF.Infrastructure
         Piece Shift(Piece piece, double top, double bottom) => new(piece.Height + top + bottom,
             (g, x, y, height) => piece.Draw(g, x + Left, y + top, height - top - bottom),
             piece.Header is null ? null : Shift(piece.Header, 0, 0));
-
-        internal override double MeasureWidth(LayoutContext context, double width) =>
-            Content.MeasureWidth(context, width - Left - Right) + Left + Right;
     }
 
     /// <summary>
@@ -175,8 +172,6 @@ namespace QuestPDF.Infrastructure
                 })
             };
         }
-
-        internal override double MeasureWidth(LayoutContext context, double width) => Content.MeasureWidth(context, width);
     }
 
     internal sealed class AlignRight : Wrapper
@@ -198,9 +193,6 @@ namespace QuestPDF.Infrastructure
 
         internal override List<Piece> Layout(LayoutContext context, double width) =>
             Items.SelectMany(item => item.Layout(context, width)).ToList();
-
-        internal override double MeasureWidth(LayoutContext context, double width) =>
-            Items.Select(item => item.MeasureWidth(context, width)).DefaultIfEmpty(0).Max();
     }
 
     /// <summary>
