@@ -27,13 +27,13 @@ public sealed class AppSettings
 
 public sealed class AppLinkSettings
 {
-    public string Website { get; set; } = "https://winsight.example";
-    public string GitLab { get; set; } = "https://gitlab.com/example-dev/WinSightCs";
-    public string Creator { get; set; } = "https://creator.example";
-    public string Donate { get; set; } = "https://www.paypal.com/donate/?hosted_button_id=YOUR_BUTTON_ID";
-    public string DonateLabel { get; set; } = "Donate WinSight";
-    public string SupportEmail { get; set; } = "support@winsight.example";
-    public string Discord { get; set; } = "https://discord.gg/YOUR_INVITE_CODE";
+    public string Website { get; set; } = "";
+    public string GitLab { get; set; } = "";
+    public string Creator { get; set; } = "";
+    public string Donate { get; set; } = "";
+    public string DonateLabel { get; set; } = "";
+    public string SupportEmail { get; set; } = "";
+    public string Discord { get; set; } = "";
 }
 
 public static class AppConfigService

@@ -17,15 +17,16 @@ public sealed class AppConfigServiceTests : IDisposable
     private void Write(string name, string json) => File.WriteAllText(Path.Combine(_configDir, name), json);
 
     [Fact]
-    public void Load_MergesLocalFileOverBaseFile_BlankValuesKeepTheEarlierOne()
+    public void Load_MergesLocalFileOverBaseFile_BlankOrMissingValuesKeepTheEarlierOne()
     {
-        Write("appsettings.json", """{ "Links": { "Website": "https://base.example", "Discord": "https://discord.example/base" } }""");
+        Write("appsettings.json", """{ "Links": { "Website": "https://base.example", "Discord": "https://discord.example/base", "GitLab": "https://gitlab.example/base" } }""");
         Write("appsettings.local.json", """{ "Links": { "Website": "  https://local.example  ", "Discord": "  " } }""");
 
         var links = AppConfigService.Load().Links;
 
         Assert.Equal("https://local.example", links.Website);
         Assert.Equal("https://discord.example/base", links.Discord);
+        Assert.Equal("https://gitlab.example/base", links.GitLab);
         Assert.Equal(AppSettings.Default.Links.SupportEmail, links.SupportEmail);
     }
 
