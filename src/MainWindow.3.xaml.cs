@@ -374,11 +374,11 @@ public partial class MainWindow : Window
     {
         var root = new StackPanel { Margin = new Thickness(16) };
         root.Children.Add(H2("Save to File"));
-        root.Children.Add(new TextBlock { Text = "Choose where to save each export file.", Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"), Margin = new Thickness(0, 0, 0, 8) });
+        root.Children.Add(new TextBlock { Text = T("Choose where to save each export file."), Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"), Margin = new Thickness(0, 0, 0, 8) });
 
         var includeSensitive = new CheckBox
         {
-            Content = "Include full keys & MAC (sensitive)",
+            Content = T("Include full keys & MAC (sensitive)"),
             IsChecked = false,
             Visibility = _isProMode ? Visibility.Visible : Visibility.Collapsed,
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA")
@@ -403,7 +403,7 @@ public partial class MainWindow : Window
         {
             root.Children.Add(new TextBlock
             {
-                Text = "Tip: Enable Advanced Mode to include full keys/MAC in export.",
+                Text = T("Tip: Enable Advanced Mode to include full keys/MAC in export."),
                 Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
                 Margin = new Thickness(0, 10, 0, 0)
             });

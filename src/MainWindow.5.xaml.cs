@@ -58,8 +58,8 @@ public partial class MainWindow : Window
 
         var aboutTextPanel = new StackPanel();
         aboutTextPanel.Children.Add(new TextBlock { Text = "WinSight", FontSize = 24, FontWeight = FontWeights.Bold, Foreground = ThemeBrush("PrimaryTextBrush", "#E7ECF7"), Margin = new Thickness(0, 0, 0, 2) });
-        aboutTextPanel.Children.Add(new TextBlock { Text = "Precision insights for your PC.", TextWrapping = TextWrapping.Wrap, Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"), Margin = new Thickness(0, 0, 0, 6) });
-        aboutTextPanel.Children.Add(new TextBlock { Text = "Created by Dorsazo", FontWeight = FontWeights.SemiBold, Foreground = ThemeBrush("PrimaryTextBrush", "#E7ECF7") });
+        aboutTextPanel.Children.Add(new TextBlock { Text = T("Precision insights for your PC."), TextWrapping = TextWrapping.Wrap, Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"), Margin = new Thickness(0, 0, 0, 6) });
+        aboutTextPanel.Children.Add(new TextBlock { Text = T("Created by Dorsazo"), FontWeight = FontWeights.SemiBold, Foreground = ThemeBrush("PrimaryTextBrush", "#E7ECF7") });
         // The version and mode are read at build time, which is why a mode change rebuilds the
         // page.
         aboutTextPanel.Children.Add(new TextBlock { Text = "Version " + AppVersionLabel() + "  •  Mode: " + (_isProMode ? "Advanced" : "Basic"), Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"), Margin = new Thickness(0, 4, 0, 0) });
@@ -188,7 +188,7 @@ public partial class MainWindow : Window
         stack.Children.Add(card);
         stack.Children.Add(new TextBlock
         {
-            Text = "Tip: Basic mode is ideal for regular users. Advanced mode unlocks deeper diagnostics and repair tools.",
+            Text = T("Tip: Basic mode is ideal for regular users. Advanced mode unlocks deeper diagnostics and repair tools."),
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(0, 8, 0, 8)
@@ -196,7 +196,7 @@ public partial class MainWindow : Window
 
         stack.Children.Add(new TextBlock
         {
-            Text = "Repair / Checks preferences",
+            Text = T("Repair / Checks preferences"),
             FontWeight = FontWeights.SemiBold,
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
             Margin = new Thickness(0, 8, 0, 6)
@@ -204,7 +204,7 @@ public partial class MainWindow : Window
 
         var dryRunCheck = new CheckBox
         {
-            Content = "Dry run (explain only)",
+            Content = T("Dry run (explain only)"),
             IsChecked = _dryRunMode,
             ToolTip = "Show what will run, but do not execute commands.",
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
@@ -225,7 +225,7 @@ public partial class MainWindow : Window
 
         var confirmCheck = new CheckBox
         {
-            Content = "Confirm risky actions",
+            Content = T("Confirm risky actions"),
             IsChecked = _confirmRiskyActions,
             ToolTip = "Ask before running actions that may reset network/update state.",
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
@@ -244,7 +244,7 @@ public partial class MainWindow : Window
 
         var showAdminChecks = new CheckBox
         {
-            Content = "Show admin-required actions",
+            Content = T("Show admin-required actions"),
             IsChecked = _showAdminChecks,
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
             VerticalAlignment = VerticalAlignment.Center
@@ -262,7 +262,7 @@ public partial class MainWindow : Window
 
         var showRiskyActions = new CheckBox
         {
-            Content = "Show risky actions",
+            Content = T("Show risky actions"),
             IsChecked = _showRiskyActions,
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
             VerticalAlignment = VerticalAlignment.Center
@@ -318,7 +318,7 @@ public partial class MainWindow : Window
         supportTextPanel.Children.Add(infoIconHost);
         supportTextPanel.Children.Add(new TextBlock
         {
-            Text = "Need help? Contact support.",
+            Text = T("Need help? Contact support."),
             VerticalAlignment = VerticalAlignment.Center,
             Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
             FontWeight = FontWeights.SemiBold

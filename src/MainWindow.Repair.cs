@@ -172,7 +172,7 @@ public partial class MainWindow
             lifeRefreshBar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             lifeRefreshBar.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            var refreshLifeBtn = new Button { Content = "Refresh SMART / Life", HorizontalContentAlignment = HorizontalAlignment.Left };
+            var refreshLifeBtn = new Button { Content = T("Refresh SMART / Life"), HorizontalContentAlignment = HorizontalAlignment.Left };
             ApplyPrimaryButtonStyle(refreshLifeBtn);
             // Set after ApplyPrimaryButtonStyle for the same reason; the 8 right margin keeps a
             // gap before the info icon in column 1.
@@ -288,13 +288,13 @@ public partial class MainWindow
             HorizontalAlignment = HorizontalAlignment.Right,
             Margin = new Thickness(0, 10, 0, 0)
         };
-        var clearBtn = new Button { Content = "Clear Console" };
+        var clearBtn = new Button { Content = T("Clear Console") };
         ApplyPrimaryButtonStyle(clearBtn);
         // The margin is reapplied after styling so Clear and Save keep an 8 gap.
         clearBtn.Margin = new Thickness(0, 0, 8, 0);
         // The null-conditional keeps this handler harmless if _console is ever replaced with null.
         clearBtn.Click += (_, _) => _console?.Clear();
-        var saveBtn = new Button { Content = "Save Log" };
+        var saveBtn = new Button { Content = T("Save Log") };
         ApplyPrimaryButtonStyle(saveBtn);
         // A zero margin is reapplied after styling so the last button sits flush right.
         saveBtn.Margin = new Thickness(0);
