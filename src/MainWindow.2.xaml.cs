@@ -360,10 +360,10 @@ public partial class MainWindow : Window
         content.SetValue(ContentPresenter.VerticalAlignmentProperty, VerticalAlignment.Center);
         border.AppendChild(content);
         template.VisualTree = border;
-        // The hover setter targets the button's Background, which the border binds to, so the
-        // highlight reaches the visual.
+        // The hover setter targets the border "bd" itself, since the button's local Background
+        // would outrank a setter on the button.
         var hover = new Trigger { Property = Button.IsMouseOverProperty, Value = true };
-        hover.Setters.Add(new Setter(Button.BackgroundProperty, ThemeBrush("NavHoverBrush", "#1A2130")));
+        hover.Setters.Add(new Setter(Border.BackgroundProperty, ThemeBrush("NavHoverBrush", "#1A2130"), "bd"));
         template.Triggers.Add(hover);
         header.Template = template;
 

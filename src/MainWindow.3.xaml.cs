@@ -362,10 +362,9 @@ public partial class MainWindow : Window
     static string FormatPercent(string input)
     {
         if (string.IsNullOrWhiteSpace(input)) return "N/A";
-        // Parsing uses the current culture, so "12.5" from JSON may not parse under a
-        // comma-decimal locale and is then shown unformatted. Example: "97" gives "97%", "12.34"
-        // gives "12.3%".
-        if (double.TryParse(input, out var d))
+        // The JSON number text is parsed with the invariant culture, so "12.5" stays 12.5 under a
+        // comma-decimal locale. Example: "97" gives "97%", "12.34" gives "12.3%".
+        if (double.TryParse(input, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d))
             return $"{d:0.#}%";
         return input;
     }
