@@ -10,7 +10,7 @@ namespace WinSightCs;
 
 public partial class MainWindow : Window
 {
-    private sealed partial class v
+    private sealed partial class SettingsPageContext
     {
         internal ComboBox CreateSettingsCombo()
         {
@@ -19,14 +19,14 @@ public partial class MainWindow : Window
             static SolidColorBrush BrushOf(string hex) => new SolidColorBrush((Color)ColorConverter.ConvertFromString(hex));
 
             // The closed box keeps the same light colours in both themes. Only the drop-down list
-            // below follows ew._isDarkMode.
+            // below follows owner._isDarkMode.
             var closedForeground = BrushOf("#111827");
             var closedBackground = BrushOf("#EEF2F7");
             var closedBorder = BrushOf("#C7CFDC");
-            var dropBackground = ew._isDarkMode ? BrushOf("#141B2C") : BrushOf("#FFFFFF");
-            var dropForeground = ew._isDarkMode ? BrushOf("#E7ECF7") : BrushOf("#111827");
-            var hoverBackground = ew._isDarkMode ? BrushOf("#22304B") : BrushOf("#E8EEF9");
-            var selectedBackground = ew._isDarkMode ? BrushOf("#2B3C60") : BrushOf("#DCE7FF");
+            var dropBackground = owner._isDarkMode ? BrushOf("#141B2C") : BrushOf("#FFFFFF");
+            var dropForeground = owner._isDarkMode ? BrushOf("#E7ECF7") : BrushOf("#111827");
+            var hoverBackground = owner._isDarkMode ? BrushOf("#22304B") : BrushOf("#E8EEF9");
+            var selectedBackground = owner._isDarkMode ? BrushOf("#2B3C60") : BrushOf("#DCE7FF");
 
             var combo = new ComboBox
             {
@@ -98,7 +98,7 @@ public partial class MainWindow : Window
 
             // Runs last, after the style, template and resources are in place, so it works on the
             // finished combo.
-            ew.EnsureComboSelectionReadability(combo, closedForeground, closedBackground, closedBorder);
+            owner.EnsureComboSelectionReadability(combo, closedForeground, closedBackground, closedBorder);
             return combo;
         }
 
@@ -116,15 +116,15 @@ public partial class MainWindow : Window
                 || string.Equals(selected, "Dunkel", StringComparison.OrdinalIgnoreCase);
             // No change means no save and no refresh. This also covers a selection that is set to
             // the value already active.
-            if (ew._isDarkMode == dark)
+            if (owner._isDarkMode == dark)
             {
                 return;
             }
 
-            ew._isDarkMode = dark;
-            ew.ApplyTheme();
-            ew.SaveUiPreferences();
-            ew.RefreshCurrentPage();
+            owner._isDarkMode = dark;
+            owner.ApplyTheme();
+            owner.SaveUiPreferences();
+            owner.RefreshCurrentPage();
         }
 
         internal void ModeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -139,15 +139,15 @@ public partial class MainWindow : Window
             var advanced = string.Equals(selected, advText, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(selected, "Advanced", StringComparison.OrdinalIgnoreCase)
                 || string.Equals(selected, "Erweitert", StringComparison.OrdinalIgnoreCase);
-            if (ew._isProMode == advanced)
+            if (owner._isProMode == advanced)
             {
                 return;
             }
 
-            ew._isProMode = advanced;
-            ew.ApplyModeUX();
-            ew.SaveUiPreferences();
-            ew.RefreshCurrentPage();
+            owner._isProMode = advanced;
+            owner.ApplyModeUX();
+            owner.SaveUiPreferences();
+            owner.RefreshCurrentPage();
         }
 
         internal void LanguageCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -160,17 +160,17 @@ public partial class MainWindow : Window
             // Any entry that does not start with "Deutsch" is treated as English, so there are
             // only two possible language values.
             var language = selected.StartsWith("Deutsch", StringComparison.OrdinalIgnoreCase) ? "Deutsch" : "English";
-            if (string.Equals(ew._language, language, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(owner._language, language, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
 
-            ew._language = language;
+            owner._language = language;
             // The preference is saved before the static texts are relabelled and the page is
             // rebuilt in the new language.
-            ew.SaveUiPreferences();
-            ew.ApplyLanguage();
-            ew.RefreshCurrentPage();
+            owner.SaveUiPreferences();
+            owner.ApplyLanguage();
+            owner.RefreshCurrentPage();
         }
 
         /// <summary>
@@ -179,26 +179,26 @@ public partial class MainWindow : Window
         /// </summary>
         internal void DryRunOn_Click(object sender, RoutedEventArgs e)
         {
-            ew._dryRunMode = true;
-            ew.SaveUiPreferences();
+            owner._dryRunMode = true;
+            owner.SaveUiPreferences();
         }
 
         internal void DryRunOff_Click(object sender, RoutedEventArgs e)
         {
-            ew._dryRunMode = false;
-            ew.SaveUiPreferences();
+            owner._dryRunMode = false;
+            owner.SaveUiPreferences();
         }
 
         internal void ConfirmRiskyOn_Click(object sender, RoutedEventArgs e)
         {
-            ew._confirmRiskyActions = true;
-            ew.SaveUiPreferences();
+            owner._confirmRiskyActions = true;
+            owner.SaveUiPreferences();
         }
 
         internal void ConfirmRiskyOff_Click(object sender, RoutedEventArgs e)
         {
-            ew._confirmRiskyActions = false;
-            ew.SaveUiPreferences();
+            owner._confirmRiskyActions = false;
+            owner.SaveUiPreferences();
         }
 
         /// <summary>
@@ -207,39 +207,39 @@ public partial class MainWindow : Window
         /// </summary>
         internal void ShowAdminChecksOn_Click(object sender, RoutedEventArgs e)
         {
-            ew._showAdminChecks = true;
-            ew.SaveUiPreferences();
-            ew.RefreshCurrentPage();
+            owner._showAdminChecks = true;
+            owner.SaveUiPreferences();
+            owner.RefreshCurrentPage();
         }
 
         internal void ShowAdminChecksOff_Click(object sender, RoutedEventArgs e)
         {
-            ew._showAdminChecks = false;
-            ew.SaveUiPreferences();
-            ew.RefreshCurrentPage();
+            owner._showAdminChecks = false;
+            owner.SaveUiPreferences();
+            owner.RefreshCurrentPage();
         }
 
         internal void ShowRiskyActionsOn_Click(object sender, RoutedEventArgs e)
         {
-            ew._showRiskyActions = true;
-            ew.SaveUiPreferences();
-            ew.RefreshCurrentPage();
+            owner._showRiskyActions = true;
+            owner.SaveUiPreferences();
+            owner.RefreshCurrentPage();
         }
 
         internal void ShowRiskyActionsOff_Click(object sender, RoutedEventArgs e)
         {
-            ew._showRiskyActions = false;
-            ew.SaveUiPreferences();
-            ew.RefreshCurrentPage();
+            owner._showRiskyActions = false;
+            owner.SaveUiPreferences();
+            owner.RefreshCurrentPage();
         }
 
         internal void Mail_Click(object sender, RoutedEventArgs e)
         {
             // The subject is already URL-encoded. If no mail handler opens, the address goes to
             // the clipboard so the user can still reach support.
-            if (!ew.OpenExternal($"mailto:{supportEmail}?subject=WinSight%20Support"))
+            if (!owner.OpenExternal($"mailto:{supportEmail}?subject=WinSight%20Support"))
             {
-                ew.CopyToClipboard(supportEmail, "Could not open mail app. Address copied to clipboard.");
+                owner.CopyToClipboard(supportEmail, "Could not open mail app. Address copied to clipboard.");
             }
         }
 
@@ -251,20 +251,20 @@ public partial class MainWindow : Window
                 return;
             }
 
-            if (!ew.OpenExternal(discordUrl))
+            if (!owner.OpenExternal(discordUrl))
             {
-                ew.CopyToClipboard(discordUrl, "Could not open Discord link. Link copied to clipboard.");
+                owner.CopyToClipboard(discordUrl, "Could not open Discord link. Link copied to clipboard.");
             }
         }
 
         internal void CopyEmail_Click(object sender, RoutedEventArgs e)
         {
-            ew.CopyToClipboard(supportEmail, "Support email copied to clipboard.");
+            owner.CopyToClipboard(supportEmail, "Support email copied to clipboard.");
         }
 
         internal void RelaunchAsAdmin_Click(object sender, RoutedEventArgs e)
         {
-            ew.PromptAdminRelaunch("advanced checks");
+            owner.PromptAdminRelaunch("advanced checks");
         }
     }
 

@@ -657,11 +657,11 @@ public partial class MainWindow : Window
     private TextBlock MakeDetailSection(string heading, string body) =>
         new AboutPopupContext { owner = this }.DetailLine(heading, body);
 
-    private ComboBox CreateSettingsCombo() => new v { ew = this }.CreateSettingsCombo();
+    private ComboBox CreateSettingsCombo() => new SettingsPageContext { owner = this }.CreateSettingsCombo();
 
-    private sealed partial class v
+    private sealed partial class SettingsPageContext
     {
-        internal MainWindow ew = null!;
+        internal MainWindow owner = null!;
         internal ComboBox themeCombo = null!;
         internal ComboBox modeCombo = null!;
         internal ComboBox langCombo = null!;
