@@ -40,20 +40,20 @@ public partial class MainWindow
                 Foreground = ThemeBrush("SecondaryTextBrush", "#B8C3DA"),
                 TextWrapping = TextWrapping.Wrap
             });
-            var restartAdminRow = new Button
+            var restartAdminButton = new Button
             {
                 Content = "Restart WinSight as Administrator",
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Margin = new Thickness(0, 10, 0, 0)
             };
-            ApplyPrimaryButtonStyle(restartAdminRow);
+            ApplyPrimaryButtonStyle(restartAdminButton);
             // Set again after ApplyPrimaryButtonStyle, so the margin holds whatever that style
             // assigns.
-            restartAdminRow.Margin = new Thickness(0, 10, 0, 0);
+            restartAdminButton.Margin = new Thickness(0, 10, 0, 0);
             // The sidebar relaunch is reused with a generic action name, since this button belongs
             // to no single action.
-            restartAdminRow.Click += (_, _) => PromptAdminRelaunch("this action");
-            adminRow.Children.Add(restartAdminRow);
+            restartAdminButton.Click += (_, _) => PromptAdminRelaunch("this action");
+            adminRow.Children.Add(restartAdminButton);
             p.Children.Add(Card(adminRow));
         }
 

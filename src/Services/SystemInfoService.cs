@@ -111,15 +111,15 @@ public class SystemInfoService
             /* ignorar */
         }
 
-        var windowsPro = false;
-        var windowsProActivated = false;
+        var windowsProductFound = false;
+        var windowsProductActivated = false;
         try
         {
             using var searcher = new ManagementObjectSearcher("root\\cimv2",
                 "SELECT LicenseStatus, Description, PartialProductKey, Name FROM SoftwareLicensingProduct WHERE ApplicationID='55c92734-d682-4d71-983e-d6ec3f16059f' AND PartialProductKey IS NOT NULL");
             foreach (ManagementObject obj in searcher.Get())
             {
-                windowsPro = true;
+                windowsProductFound = true;
                 var code = obj["LicenseStatus"]?.ToString();
                 var act = ActivationFromCode(code);
                 var desc = obj["Description"]?.ToString();
@@ -140,11 +140,11 @@ public class SystemInfoService
                         m.ActivationDescription = desc;
                     if (!string.IsNullOrWhiteSpace(suffix))
                         m.InstalledKeySuffix = suffix;
-                    windowsProActivated = true;
+                    windowsProductActivated = true;
                     break;
                 }
 
-                if (!windowsProActivated)
+                if (!windowsProductActivated)
                 {
                     m.Activation = act;
                     if (!string.IsNullOrWhiteSpace(desc))
@@ -161,7 +161,7 @@ public class SystemInfoService
 
         // Falls back to the licensing service's status when no keyed product was found or the
         // result stayed "Unknown"; the fallback may set "Unknown" again.
-        if (!windowsPro || string.Equals(m.Activation, "Unknown", StringComparison.OrdinalIgnoreCase))
+        if (!windowsProductFound || string.Equals(m.Activation, "Unknown", StringComparison.OrdinalIgnoreCase))
         {
             try
             {
